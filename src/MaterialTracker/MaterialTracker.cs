@@ -462,7 +462,7 @@ namespace MaterialTracker
                     Name = Localization.instance.Localize(info.Name),
                     Description = known ? hint
                                         : (hint.Length > 0 ? hint + "\n" : "") + "<i>Not found yet</i>",
-                    State = known ? EntryState.Found : revealed ? EntryState.Missing : EntryState.Concealed,
+                    State = known ? EntryState.Done : revealed ? EntryState.Missing : EntryState.Hidden,
                 });
             }
 
@@ -471,7 +471,7 @@ namespace MaterialTracker
         }
     }
 
-    [BepInPlugin(ModGuid, ModName, ModVersion)]
+    [BepInPlugin(ModGuid, ModName, PluginInfo.Version)]
     public class MaterialTrackerPlugin : BaseUnityPlugin
     {
         public const string ModGuid = "com.prirotra.materialtracker";

@@ -50,7 +50,7 @@ internal static class Stages
     /// <summary>Whether the boss before the stage has been defeated in this world.</summary>
     public static bool IsRevealed(Stage stage)
     {
-        var boss = (Boss)(int)stage;
+        var boss = (Boss)stage;
         return boss == Boss.None || ZoneSystem.instance.GetGlobalKey(s_defeatedKeys[boss]);
     }
 }

@@ -12,7 +12,7 @@ internal static class StageTable
 {
     internal static readonly Dictionary<string, Stage> Raw = new()
     {
-        // StageMeadows
+        // Meadows
         { "$item_wood",                    Stage.Meadows },
         { "$item_stone",                   Stage.Meadows },
         { "$item_flint",                   Stage.Meadows },
@@ -32,7 +32,7 @@ internal static class StageTable
         { "$item_fish_raw",                Stage.Meadows },
         { "$item_necktail",                Stage.Meadows },
 
-        // StageBlackForest
+        // Black Forest
         { "$item_finewood",                Stage.BlackForest },
         { "$item_roundlog",                Stage.BlackForest },
         { "$item_copperore",               Stage.BlackForest },
@@ -55,7 +55,7 @@ internal static class StageTable
         { "$item_bjornpaw",                Stage.BlackForest },
         { "$item_fishingbait_forest",      Stage.BlackForest },
 
-        // StageSwamp
+        // Swamp
         { "$item_ironscrap",               Stage.Swamp },
         { "$item_guck",                    Stage.Swamp },
         { "$item_entrails",                Stage.Swamp },
@@ -77,7 +77,7 @@ internal static class StageTable
         { "$item_amberpearl",              Stage.Swamp },
         { "$item_ruby",                    Stage.Swamp },
 
-        // StageMountain
+        // Mountain
         { "$item_silverore",               Stage.Mountain },
         { "$item_obsidian",                Stage.Mountain },
         { "$item_wolfpelt",                Stage.Mountain },
@@ -92,7 +92,7 @@ internal static class StageTable
         { "$item_jutered",                 Stage.Mountain },
         { "$item_fishingbait_cave",        Stage.Mountain },
 
-        // StagePlains
+        // Plains
         { "$item_barley",                  Stage.Plains },
         { "$item_flax",                    Stage.Plains },
         { "$item_needle",                  Stage.Plains },
@@ -104,7 +104,7 @@ internal static class StageTable
         { "$item_yagluththing",            Stage.Plains },
         { "$item_fishingbait_plains",      Stage.Plains },
 
-        // StageMistlands
+        // Mistlands
         { "$item_blackmarble",             Stage.Mistlands },
         { "$item_carapace",                Stage.Mistlands },
         { "$item_mandible",                Stage.Mistlands },
@@ -127,7 +127,7 @@ internal static class StageTable
         { "$item_seekerqueen_drop",        Stage.Mistlands },
         { "$item_fishingbait_mistlands",   Stage.Mistlands },
 
-        // StageAshlands
+        // Ashlands
         { "$item_flametalore",             Stage.Ashlands },
         { "$item_grausten",                Stage.Ashlands },
         { "$item_charredbone",             Stage.Ashlands },
@@ -157,7 +157,7 @@ internal static class StageTable
         { "$item_pot_shard_green",         Stage.Ashlands },
         { "$item_fishingbait_ashlands",    Stage.Ashlands },
 
-        // StageDeepNorth
+        // Deep North
         { "$item_frostwood",               Stage.DeepNorth },
         { "$item_ice",                     Stage.DeepNorth },
         { "$item_frozenfuel",              Stage.DeepNorth },
